@@ -1,0 +1,79 @@
+using System;
+using System.IO;
+using Newtonsoft.Json;
+
+namespace LansaLin.Helpers
+{
+    public static class AppDataHelper
+    {
+        public const string AppDataFolderName = "LansaLin";
+        public const string BinFolderName = "bin";
+        public const string UpdateFolderName = "update";
+        public const string AppDataTempFolderName = "temp";
+
+        public static readonly string AppDataFolderPath;
+        public static readonly string BinFolderPath;
+        public static readonly string UpdateFolderPath;
+        public static readonly string TempFolderPath;
+
+        /// <summary>
+        /// Runs before the first use of any member, so the folders already exist by the time paths
+        /// are read.
+        /// </summary>
+        static AppDataHelper()
+        {
+            AppDataFolderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), AppDataFolderName);
+            BinFolderPath = Path.Combine(AppDataFolderPath, BinFolderName);
+            UpdateFolderPath = Path.Combine(AppDataFolderPath, UpdateFolderName);
+            TempFolderPath = Path.Combine(AppDataFolderPath, AppDataTempFolderName);
+
+            Directory.CreateDirectory(BinFolderPath);
+            Directory.CreateDirectory(UpdateFolderPath);
+            Directory.CreateDirectory(TempFolderPath);
+        }
+
+        /// <summary>
+        /// A missing file leaves json empty, which Json.NET deserializes to null, as it does the
+        /// literal "null". Either way defaultData is returned. A malformed file throws.
+        /// </summary>
+        public static T GetData<T>(string fileName, T defaultData) where T : class
+        {
+            string filePath = Path.Combine(AppDataFolderPath, fileName);
+
+            string json = string.Empty;
+            if (File.Exists(filePath))
+            {
+                json = File.ReadAllText(filePath);
+            }
+
+            T obj = JsonConvert.DeserializeObject<T>(json);
+            // The default instance itself is returned, not a copy, so later changes made through
+            // it also change the caller's default object.
+            if (obj == null) obj = defaultData;
+
+            return obj;
+        }
+
+        public static void SetData<T>(string fileName, T data)
+        {
+            Directory.CreateDirectory(AppDataFolderPath);
+            string filePath = Path.Combine(AppDataFolderPath, fileName);
+
+            string json = JsonConvert.SerializeObject(data);
+            File.WriteAllText(filePath, json);
+        }
+
+        /// <summary>
+        /// Deletes only top-level files. Subfolders are left in place, and a locked file throws and
+        /// stops the loop.
+        /// </summary>
+        public static void ClearTempFolder()
+        {
+            string[] files = Directory.GetFiles(TempFolderPath);
+            foreach (string file in files)
+            {
+                File.Delete(file);
+            }
+        }
+    }
+}
