@@ -1,0 +1,9 @@
+namespace LansaLin.Forms
+{
+    public enum RecordVideoState
+    {
+        Recording,
+        Encoding,
+        Sending
+    }
+}
