@@ -47,6 +47,12 @@ namespace LansaLin.Forms
 
         public RecordVideoState State { get; set; }
 
+        /// <summary>
+        /// Hours, minutes, seconds and hundredths, so 1:02:03 shows as 1:02:03.00 and still fits
+        /// between the dividers.
+        /// </summary>
+        public string LengthText => $"Length: {RecordedLength:h\\:mm\\:ss\\.ff}";
+
         public RecordingForm()
         {
             InitializeComponent();
@@ -89,9 +95,7 @@ namespace LansaLin.Forms
                     // Divider x positions 71 and 195 and text offsets 75 and 199 fit the fixed
                     // 300-pixel width and this 8-point font.
                     e.Graphics.DrawLine(_redTool.Pen, 71, 0, 71, Height - 1);
-                    // The format shows minutes, seconds and milliseconds. Hours are dropped, so
-                    // 1:02:03 shows as 02:03.000.
-                    e.Graphics.DrawString($"Length: {RecordedLength:mm\\:ss\\.fff}", _drawFont, _redTool.Brush, 75, 4);
+                    e.Graphics.DrawString(LengthText, _drawFont, _redTool.Brush, 75, 4);
 
                     e.Graphics.DrawLine(_redTool.Pen, 195, 0, 195, Height - 1);
                     e.Graphics.DrawString($"Recording...", _drawFont, _redTool.Brush, 199, 4);
@@ -103,7 +107,7 @@ namespace LansaLin.Forms
                     e.Graphics.DrawString($"FPS: {RecordedFPS:F1}", _drawFont, _yellowTool.Brush, 4, 4);
 
                     e.Graphics.DrawLine(_yellowTool.Pen, 71, 0, 71, Height - 1);
-                    e.Graphics.DrawString($"Length: {RecordedLength:mm\\:ss\\.fff}", _drawFont, _yellowTool.Brush, 75, 4);
+                    e.Graphics.DrawString(LengthText, _drawFont, _yellowTool.Brush, 75, 4);
 
                     e.Graphics.DrawLine(_yellowTool.Pen, 195, 0, 195, Height - 1);
                     e.Graphics.DrawString($"Encoding...", _drawFont, _yellowTool.Brush, 199, 4);
@@ -115,7 +119,7 @@ namespace LansaLin.Forms
                     e.Graphics.DrawString($"FPS: {RecordedFPS:F1}", _drawFont, _greenTool.Brush, 4, 4);
 
                     e.Graphics.DrawLine(_greenTool.Pen, 71, 0, 71, Height - 1);
-                    e.Graphics.DrawString($"Length: {RecordedLength:mm\\:ss\\.fff}", _drawFont, _greenTool.Brush, 75, 4);
+                    e.Graphics.DrawString(LengthText, _drawFont, _greenTool.Brush, 75, 4);
 
                     e.Graphics.DrawLine(_greenTool.Pen, 195, 0, 195, Height - 1);
                     e.Graphics.DrawString($"Sending...", _drawFont, _greenTool.Brush, 199, 4);

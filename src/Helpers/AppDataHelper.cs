@@ -34,7 +34,7 @@ namespace LansaLin.Helpers
 
         /// <summary>
         /// A missing file leaves json empty, which Json.NET deserializes to null, as it does the
-        /// literal "null". Either way defaultData is returned. A malformed file throws.
+        /// literal "null". Either way a copy of defaultData is returned. A malformed file throws.
         /// </summary>
         public static T GetData<T>(string fileName, T defaultData) where T : class
         {
@@ -47,9 +47,9 @@ namespace LansaLin.Helpers
             }
 
             T obj = JsonConvert.DeserializeObject<T>(json);
-            // The default instance itself is returned, not a copy, so later changes made through
-            // it also change the caller's default object.
-            if (obj == null) obj = defaultData;
+            // A copy of the default is returned, so later changes made through it leave the
+            // caller's default object as it is.
+            if (obj == null) obj = JsonConvert.DeserializeObject<T>(JsonConvert.SerializeObject(defaultData));
 
             return obj;
         }

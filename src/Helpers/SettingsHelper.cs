@@ -50,10 +50,9 @@ namespace LansaLin.Helpers
                 return _connectionSettings.ServerUrl;
             }
 
-            // The setter assumes a getter already loaded _connectionSettings; otherwise it is null
-            // here. When the file was missing, this writes into DefaultConnectionSettings itself.
             set
             {
+                _connectionSettings = _connectionSettings ?? AppDataHelper.GetData(ConnectionSettingsFileName, DefaultConnectionSettings);
                 _connectionSettings.ServerUrl = value;
                 AppDataHelper.SetData(ConnectionSettingsFileName, _connectionSettings);
             }
@@ -77,6 +76,7 @@ namespace LansaLin.Helpers
             // Saves the whole settings object, so ServerUrl is rewritten too.
             set
             {
+                _connectionSettings = _connectionSettings ?? AppDataHelper.GetData(ConnectionSettingsFileName, DefaultConnectionSettings);
                 _connectionSettings.ApiKey = value;
                 AppDataHelper.SetData(ConnectionSettingsFileName, _connectionSettings);
             }
@@ -98,10 +98,10 @@ namespace LansaLin.Helpers
                 return _keyBindingSettings.Screenshot ?? DefaultKeyBindingSettings.Screenshot;
             }
 
-            // Requires a prior getter call to load _keyBindingSettings. Every key binding setter
-            // rewrites the full file.
+            // Every key binding setter rewrites the full file.
             set
             {
+                _keyBindingSettings = _keyBindingSettings ?? AppDataHelper.GetData(KeyBindingSettingsFileName, DefaultKeyBindingSettings);
                 _keyBindingSettings.Screenshot = value;
                 AppDataHelper.SetData(KeyBindingSettingsFileName, _keyBindingSettings);
             }
@@ -121,6 +121,7 @@ namespace LansaLin.Helpers
 
             set
             {
+                _keyBindingSettings = _keyBindingSettings ?? AppDataHelper.GetData(KeyBindingSettingsFileName, DefaultKeyBindingSettings);
                 _keyBindingSettings.ScreenshotAndModify = value;
                 AppDataHelper.SetData(KeyBindingSettingsFileName, _keyBindingSettings);
             }
@@ -140,6 +141,7 @@ namespace LansaLin.Helpers
 
             set
             {
+                _keyBindingSettings = _keyBindingSettings ?? AppDataHelper.GetData(KeyBindingSettingsFileName, DefaultKeyBindingSettings);
                 _keyBindingSettings.RecordVideo = value;
                 AppDataHelper.SetData(KeyBindingSettingsFileName, _keyBindingSettings);
             }

@@ -85,6 +85,8 @@ namespace LansaLin.Video
                         var byteBuffer = new Byte[frameEncoder.MaxEncodedSize];
                         var time = TimeSpan.Zero;
                         var stopwatch = new Stopwatch();
+                        // Frames of this thread alone, which paces itself at fps / threads.
+                        var threadFrames = 0;
 
                         // Counters are reset by every thread before the barrier, so no thread
                         // resets them after capture has begun.
@@ -141,6 +143,7 @@ namespace LansaLin.Video
                             Buffer.BlockCopy(byteBuffer, 0, this._frontBuffer, 0, encodedSize);
 
                             this.RecordedFrames++;
+                            threadFrames++;
 
                             if (this.FirstFrame == null)
                             {
@@ -149,7 +152,7 @@ namespace LansaLin.Video
                                 this.FirstFrame = new Bitmap(captureBitmap);
                             }
 
-                            time = TimeSpan.FromSeconds((this.RecordedFrames / this._framesPerThread) - stopwatch.Elapsed.TotalSeconds);
+                            time = TimeSpan.FromSeconds((threadFrames / this._framesPerThread) - stopwatch.Elapsed.TotalSeconds);
                             // A thread that falls behind captures again at once instead of
                             // waiting.
                             if (time < TimeSpan.Zero)
