@@ -24,7 +24,6 @@ namespace LansaLin
 
                 AppDataHelper.ClearTempFolder();
 
-                Application.EnableVisualStyles();
                 using (new MainForm())
                 {
                     Application.Run();

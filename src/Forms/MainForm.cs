@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
+using LansaLin.Core.Helpers;
 using LansaLin.Extensions;
 using LansaLin.Helpers;
 using LansaLin.Messaging;
@@ -136,39 +137,49 @@ namespace LansaLin.Forms
             var screen = Screen.FromPoint(CursorHelper.GetCursorPosition());
             var fileName = Path.Combine(AppDataHelper.TempFolderPath, Guid.NewGuid() + ".avi");
             RecordingForm form = null;
-            this.Invoke(new Action(() =>
+            ResponseInfo response;
+            try
             {
-                form = new RecordingForm { Location = screen.Bounds.Location, State = RecordVideoState.Recording };
-                form.Show();
-            }));
-
-            var recorder = Environment.OSVersion.Platform == PlatformID.Win32NT && Environment.OSVersion.Version >= new Version(6, 2)
-                ? new DXScreenRecorder(screen, RecordingFramesPerSecond)
-                : (IScreenRecorder)new GDIScreenRecorder(screen, RecordingFramesPerSecond, RecordingThreads);
-            using (recorder)
-            using (var encoder = new AVIEncoder(fileName, RecordingFramesPerSecond, screen.Bounds.Size))
-            {
-                var encoding = 0;
-                recorder.OnRecordedFrame += r =>
+                this.Invoke(new Action(() =>
                 {
-                    form.RecordedFPS = r.RecordedFPS;
-                    form.RecordedLength = r.RecordedLength;
+                    form = new RecordingForm { Location = screen.Bounds.Location, State = RecordVideoState.Recording };
+                    form.Show();
+                }));
 
-                    // The front buffer holds no JPEG until the first frame is captured.
-                    if (Interlocked.Exchange(ref encoding, 1) == 0)
-                        encoder.BeginEncoding(recorder.GetFrontBuffer);
-                };
-                recorder.BeginRecording();
-                stopRecording.Wait();
+                var recorder = Environment.OSVersion.Platform == PlatformID.Win32NT && Environment.OSVersion.Version >= new Version(6, 2)
+                    ? new DXScreenRecorder(screen, RecordingFramesPerSecond)
+                    : (IScreenRecorder)new GDIScreenRecorder(screen, RecordingFramesPerSecond, RecordingThreads);
+                using (recorder)
+                using (var encoder = new AVIEncoder(fileName, RecordingFramesPerSecond, screen.Bounds.Size))
+                {
+                    var encoding = 0;
+                    recorder.OnRecordedFrame += r =>
+                    {
+                        form.RecordedFPS = r.RecordedFPS;
+                        form.RecordedLength = r.RecordedLength;
+
+                        // The front buffer holds no JPEG until the first frame is captured.
+                        if (Interlocked.Exchange(ref encoding, 1) == 0)
+                            encoder.BeginEncoding(recorder.GetFrontBuffer);
+                    };
+                    recorder.BeginRecording();
+                    stopRecording.Wait();
+
+                    form.State = RecordVideoState.Encoding;
+                    recorder.EndRecording();
+                }
+
+                form.State = RecordVideoState.Sending;
+                response = RequestHelper.SendImage(_version, new ProcessedFile { Content = File.ReadAllBytes(fileName), ContentType = "video/avi" });
+            }
+            finally
+            {
+                // Also after a failure, so the next press records again.
                 _stopRecording = null;
-
-                form.State = RecordVideoState.Encoding;
-                recorder.EndRecording();
+                if (form != null)
+                    this.Invoke(new Action(form.Close));
             }
 
-            form.State = RecordVideoState.Sending;
-            var response = RequestHelper.SendImage(_version, new ProcessedFile { Content = File.ReadAllBytes(fileName), ContentType = "video/avi" });
-            this.Invoke(new Action(form.Close));
             HandleResponse(response);
         }
 
@@ -201,8 +212,8 @@ namespace LansaLin.Forms
                     hotKey.Dispose();
                 }
 
-                Core.Helpers.GCHelper.DisposeIfNotNull(ref _worker);
-                Core.Helpers.GCHelper.DisposeIfNotNull(ref _notifyIcon);
+                GCHelper.DisposeIfNotNull(ref _worker);
+                GCHelper.DisposeIfNotNull(ref _notifyIcon);
             }
 
             base.Dispose(disposing);

@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
+using LansaLin.Core.Helpers;
 using LansaLin.Drawing;
 using LansaLin.Helpers;
 
@@ -115,8 +116,8 @@ namespace LansaLin.Forms
         {
             if (disposing)
             {
-                Core.Helpers.GCHelper.DisposeIfNotNull(ref _selectionTool);
-                Core.Helpers.GCHelper.DisposeIfNotNull(ref _dimBrush);
+                GCHelper.DisposeIfNotNull(ref _selectionTool);
+                GCHelper.DisposeIfNotNull(ref _dimBrush);
             }
 
             base.Dispose(disposing);

@@ -1,7 +1,6 @@
 namespace LansaLin.Video
 {
     using System;
-    using System.Drawing;
 
     /// <summary>
     /// Raised after each captured frame, on the capturing thread.
@@ -18,10 +17,6 @@ namespace LansaLin.Video
         Double RecordedFPS { get; }
 
         TimeSpan RecordedLength { get; }
-
-        Int32 RecordedFrames { get; }
-
-        Bitmap FirstFrame { get; }
 
         void BeginRecording();
 
