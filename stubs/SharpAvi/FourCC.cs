@@ -12,8 +12,6 @@ namespace SharpAvi
         {
             Value = value;
         }
-
-        public override string ToString() => Value;
     }
 
     public static class KnownFourCCs
@@ -26,7 +24,6 @@ namespace SharpAvi
 
     public enum BitsPerPixel
     {
-        Bpp24 = 24,
-        Bpp32 = 32
+        Bpp24 = 24
     }
 }
