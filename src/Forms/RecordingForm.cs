@@ -130,7 +130,7 @@ namespace LansaLin.Forms
 
         /// <summary>
         /// The timer is stopped first so no repaint runs while the font and tools are released. The
-        /// font is disposed before its memory is freed.
+        /// font and its collection are disposed before their memory is freed.
         /// </summary>
         protected override void Dispose(bool disposing)
         {
@@ -139,8 +139,8 @@ namespace LansaLin.Forms
                 GCHelper.DisposeIfNotNull(ref _timer);
 
                 GCHelper.DisposeIfNotNull(ref _drawFont);
-                Marshal.FreeHGlobal(_fontDataPointer);
                 GCHelper.DisposeIfNotNull(ref _fontCollection);
+                Marshal.FreeHGlobal(_fontDataPointer);
 
                 GCHelper.DisposeIfNotNull(ref _redTool);
                 GCHelper.DisposeIfNotNull(ref _yellowTool);

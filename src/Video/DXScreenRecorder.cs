@@ -135,8 +135,10 @@ namespace LansaLin.Video
                         // is first read.
                         if (this._firstFrameBuffer == null)
                         {
-                            this._firstFrameBuffer = new Byte[buffer.Length];
-                            Buffer.BlockCopy(buffer, 0, this._firstFrameBuffer, 0, buffer.Length);
+                            // Published only once filled, so FirstFrame never reads a blank copy.
+                            var firstFrameBuffer = new Byte[buffer.Length];
+                            Buffer.BlockCopy(buffer, 0, firstFrameBuffer, 0, buffer.Length);
+                            this._firstFrameBuffer = firstFrameBuffer;
                         }
                         
                         bool isKeyFrame;
@@ -225,6 +227,8 @@ namespace LansaLin.Video
                 GCHelper.DisposeIfNotNull(ref this._stopSignal);
 
                 GCHelper.DisposeIfNotNull(ref this._duplicator);
+
+                GCHelper.DisposeIfNotNull(ref this._firstFrame);
             }
         }
 

@@ -28,6 +28,7 @@ namespace LansaLin.Video
         private Int32 _threadCount;
         private Double _framesPerThread, _frameInterval;
         private Byte[] _frontBuffer;
+        private readonly Object _frameLock = new Object();
 
         public event OnRecordedFrame OnRecordedFrame;
 
@@ -142,14 +143,18 @@ namespace LansaLin.Video
                             this._frontBuffer = new Byte[encodedSize];
                             Buffer.BlockCopy(byteBuffer, 0, this._frontBuffer, 0, encodedSize);
 
-                            this.RecordedFrames++;
-                            threadFrames++;
-
-                            if (this.FirstFrame == null)
+                            // The threads share the frame count and the first frame.
+                            lock (this._frameLock)
                             {
-                                // Copied because captureBitmap is overwritten by the next capture
-                                // and disposed when the thread ends.
-                                this.FirstFrame = new Bitmap(captureBitmap);
+                                this.RecordedFrames++;
+                                threadFrames++;
+
+                                if (this.FirstFrame == null)
+                                {
+                                    // Copied because captureBitmap is overwritten by the next
+                                    // capture and disposed when the thread ends.
+                                    this.FirstFrame = new Bitmap(captureBitmap);
+                                }
                             }
 
                             time = TimeSpan.FromSeconds((threadFrames / this._framesPerThread) - stopwatch.Elapsed.TotalSeconds);
@@ -223,8 +228,9 @@ namespace LansaLin.Video
                     {
                         // Each task is waited before disposal; the barrier and stop signal are
                         // disposed only after every thread has finished with them.
-                        task.Wait();
-                        task.Dispose();
+                        // A slot is null when BeginRecording never ran.
+                        task?.Wait();
+                        task?.Dispose();
                     }
                     this._capturingTasks = null;
                 }
@@ -232,6 +238,8 @@ namespace LansaLin.Video
                 GCHelper.DisposeIfNotNull(ref this._syncStart);
                 
                 GCHelper.DisposeIfNotNull(ref this._stopSignal);
+
+                this.FirstFrame?.Dispose();
             }
         }
 

@@ -73,6 +73,9 @@ namespace LansaLin.Tests
         [Fact]
         public void GdiRecorderWithFourThreadsCapturesAtAboutItsFrameRate()
         {
+            // A recorder disposed before it ever recorded, as when the AVI file can't be made.
+            new GDIScreenRecorder(Screen.PrimaryScreen, 20, 4).Dispose();
+
             using (var recorder = new GDIScreenRecorder(Screen.PrimaryScreen, 20, 4))
             {
                 var watch = Stopwatch.StartNew();
