@@ -16,8 +16,6 @@ namespace LansaLin.Video
 
     using SharpAvi.Codecs;
 
-    using FourCC = SharpAvi.KnownFourCCs.Codecs;   
-
     /// <summary>
     /// Captures one monitor by desktop duplication on a single task and keeps the latest
     /// JPEG-encoded frame in memory.

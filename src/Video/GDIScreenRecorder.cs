@@ -14,8 +14,6 @@ namespace LansaLin.Video
 
     using SharpAvi.Codecs;
 
-    using FourCC = SharpAvi.KnownFourCCs.Codecs;
-
     /// <summary>
     /// Represents routines for capturing screen and flushing it into RAM.
     /// </summary>
